@@ -386,6 +386,23 @@ namespace BrariRen.Licensing
             private IProductInfo m_ownerComponent;
             private System.ComponentModel.Container components;
 
+            public MessageDialog(IProductInfo ownerComponent, string message, string caption)
+            {
+                InitializeComponent();
+                this.m_ownerComponent = ownerComponent;
+                rtxtMessage.Text = message;
+                this.Text = caption;
+                if (this.m_ownerComponent != null)
+                {
+                    picHeader.Image = this.m_ownerComponent.GetLogo();
+                    picHeader.BackColor = this.m_ownerComponent.GetLogoBackCol();
+                    this.BackColor = this.m_ownerComponent.GetDlgBackCol();
+                    rtxtMessage.BackColor = this.m_ownerComponent.GetDlgBackCol();
+                    this.Icon = this.m_ownerComponent.GetIcon();
+                    rtxtMessage.Text = rtxtMessage.Text.Replace("http://", this.m_ownerComponent.GetProductUri().AbsoluteUri);
+                }
+            }
+
             protected override void Dispose(bool disposing)
             {
                 if (disposing)

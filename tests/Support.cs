@@ -1,0 +1,128 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Reflection;
+using System.Threading;
+using System.Windows.Forms;
+using BrariRen.Licensing;
+using BrariRen.Web.Extenders;
+using Microsoft.Win32;
+using Xunit;
+
+// The registry entry and the dialogs are shared by the whole process
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace BrariRen.Tests
+{
+    /// <summary>
+    /// Answers each modal dialog on the UI thread, as a user would, and records what it said.
+    /// An answer fills the dialog's text box and clicks OK; a null answer clicks Cancel.
+    /// </summary>
+    internal sealed class DialogAnswerer : IDisposable
+    {
+        private readonly Queue<string> m_answers;
+        private readonly List<Form> m_answered = new List<Form>();
+        public readonly List<string> Texts = new List<string>();
+
+        public DialogAnswerer(params string[] answers)
+        {
+            this.m_answers = new Queue<string>(answers);
+            Application.Idle += this.OnIdle;
+        }
+
+        public string All
+        {
+            get { return string.Join("\n", this.Texts.ToArray()); }
+        }
+
+        private void OnIdle(object sender, EventArgs e)
+        {
+            foreach (Form form in Application.OpenForms)
+            {
+                if (!form.Modal || !form.Visible || this.m_answered.Contains(form))
+                    continue;
+                this.m_answered.Add(form);
+                string text = form.Text;
+                TextBox box = null;
+                foreach (Control control in form.Controls)
+                {
+                    if (control is RichTextBox)
+                        text += "|" + control.Text;
+                    else if (control is TextBox)
+                        box = (TextBox)control;
+                }
+                this.Texts.Add(text);
+                string answer = box != null && this.m_answers.Count > 0 ? this.m_answers.Dequeue() : "";
+                if (box != null)
+                    box.Text = answer;
+                foreach (Control control in form.Controls)
+                {
+                    if (control is Button && control.Text == (answer == null ? "Cancel" : "OK"))
+                        ((Button)control).PerformClick();
+                }
+                return;
+            }
+        }
+
+        public void Dispose()
+        {
+            Application.Idle -= this.OnIdle;
+        }
+    }
+
+    /// <summary>
+    /// Keeps the licence entry as the test found it, and reaches it through the provider's own
+    /// members, so that none of its hidden values is spelled out here.
+    /// </summary>
+    public abstract class LicenceEntryTest : IDisposable
+    {
+        private readonly ELNEROWebLicenseProvider m_provider = new ELNEROWebLicenseProvider();
+        private readonly object m_saved;
+
+        protected LicenceEntryTest()
+        {
+            typeof(ELNEROWebLicenseProvider).GetField("m_type", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(this.m_provider, typeof(WebExtender));
+            this.m_saved = this.ReadRaw();
+            this.RemoveEntry();
+        }
+
+        protected object Call(string method, params object[] args)
+        {
+            return typeof(ELNEROWebLicenseProvider).GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(this.m_provider, args);
+        }
+
+        private string Path
+        {
+            get { return (string)this.Call("GetLicenceRegistryPath"); }
+        }
+
+        private object ReadRaw()
+        {
+            RegistryKey key = Registry.LocalMachine.OpenSubKey(this.Path);
+            return key == null ? null : key.GetValue(null);
+        }
+
+        protected string[] ReadEntry()
+        {
+            object raw = this.ReadRaw();
+            return raw == null ? null : (string[])this.Call("DecodeKeyString", raw);
+        }
+
+        protected void WriteEntry(string[] details)
+        {
+            this.Call("WriteRegistry", new object[] { details });
+        }
+
+        protected void RemoveEntry()
+        {
+            Registry.LocalMachine.DeleteSubKeyTree(this.Path, false);
+        }
+
+        public void Dispose()
+        {
+            this.RemoveEntry();
+            if (this.m_saved != null)
+                Registry.LocalMachine.CreateSubKey(this.Path).SetValue(null, this.m_saved);
+        }
+    }
+}
