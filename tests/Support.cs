@@ -71,6 +71,30 @@ namespace BrariRen.Tests
     }
 
     /// <summary>
+    /// The mailing-list stand-in of stubs/, started once in this process on the port that
+    /// http_proxy names, with a list file of its own.
+    /// </summary>
+    internal static class MailListSite
+    {
+        public static readonly string ListFile = System.IO.Path.GetTempFileName();
+
+        static MailListSite()
+        {
+            string port = new Uri(Environment.GetEnvironmentVariable("http_proxy")).Port.ToString();
+            Thread server = new Thread(() => Assembly.Load("MailListStub").EntryPoint.Invoke(null, new object[] { new string[] { port, ListFile } }));
+            server.IsBackground = true;
+            server.Start();
+            AppDomain.CurrentDomain.ProcessExit += (sender, e) => File.Delete(ListFile);
+            Thread.Sleep(1000);
+        }
+
+        public static string List
+        {
+            get { return File.ReadAllText(ListFile); }
+        }
+    }
+
+    /// <summary>
     /// Keeps the licence entry as the test found it, and reaches it through the provider's own
     /// members, so that none of its hidden values is spelled out here.
     /// </summary>

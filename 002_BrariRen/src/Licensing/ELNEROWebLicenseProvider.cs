@@ -783,7 +783,7 @@ namespace BrariRen.Licensing
             CookieContainer cookies = new CookieContainer();
             try
             {
-                HttpPost(url, postvar, ref referer, true, true, ref cookies, ref szResults);
+                HttpPost(url, postvar, ref referer, true, true, ref cookies, ref szResults).Close();
                 bResult = (szResults.IndexOf("Error:") == -1);
             }
             catch (System.Exception)
