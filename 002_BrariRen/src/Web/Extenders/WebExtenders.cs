@@ -553,9 +553,10 @@ namespace BrariRen.Web.Extenders
         
         internal override void OnPreRender(object sender, EventArgs e)
         {
+            // Disabled, or a browser without JavaScript, adds no script, as in the base class.
             // Null or empty text adds no script. The key is the type's full name, so only one
             // block of this type is added per page.
-            if (this.TemplateControl != null && this.m_preRenderData != null && this.m_preRenderData != string.Empty)
+            if (this.Enabled && HttpContext.Current.Request.Browser.JavaScript && this.TemplateControl != null && this.m_preRenderData != null && this.m_preRenderData != string.Empty)
             {
                 this.TemplateControl.Page.RegisterClientScriptBlock(this.GetType().FullName, string.Format("<script language=\"javascript\">alert(\"{0} Trial: {1}\");</script>", this.GetType().Name, this.m_preRenderData));
             }
@@ -937,9 +938,10 @@ namespace BrariRen.Web.Extenders
         
         internal override void OnPreRender(object sender, EventArgs e)        
         {
+            // Disabled, or a browser without JavaScript, adds no script, as in the base class.
             // The block is registered only once per page, under the type's full name, even if
             // PreRender is raised more than once.
-            if (this.TemplateControl != null && this.m_preRenderData != null && this.m_preRenderData != string.Empty && !(this.TemplateControl.Page.IsClientScriptBlockRegistered(this.GetType().FullName)))
+            if (this.Enabled && HttpContext.Current.Request.Browser.JavaScript && this.TemplateControl != null && this.m_preRenderData != null && this.m_preRenderData != string.Empty && !(this.TemplateControl.Page.IsClientScriptBlockRegistered(this.GetType().FullName)))
             {
                 this.TemplateControl.Page.RegisterClientScriptBlock(this.GetType().FullName,
                 string.Format("<script language=\"javascript\">defaultStatus=\"{0} Trial: {1}\"</script>",
