@@ -71,9 +71,7 @@ namespace BrariRen.Tests
         public void TrialBegunOver30DaysAgoHasExpired()
         {
             Start("someone@example.com");
-            string[] entry = this.ReadEntry();
-            entry[2] = DateTime.Now.AddDays(-31).ToShortDateString();
-            this.WriteEntry(entry);
+            this.BackdateEntry(31);
             Assert.Contains("The trial license which had been granted to this component has now expired.", Start());
         }
 

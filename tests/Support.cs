@@ -1,5 +1,7 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.IO;
 using System.Reflection;
 using System.Threading;
@@ -102,6 +104,43 @@ namespace BrariRen.Tests
     {
         private readonly ELNEROWebLicenseProvider m_provider = new ELNEROWebLicenseProvider();
         private readonly object m_saved;
+        private readonly LicenseContext m_savedContext = LicenseManager.CurrentContext;
+
+        /// <summary>
+        /// A host's licence context, at design time or at run time, keeping the keys saved in it.
+        /// </summary>
+        protected class HostLicenseContext : LicenseContext
+        {
+            private readonly LicenseUsageMode m_mode;
+            private readonly IServiceProvider m_services;
+            public readonly Hashtable Keys = new Hashtable();
+
+            public HostLicenseContext(LicenseUsageMode mode, IServiceProvider services)
+            {
+                this.m_mode = mode;
+                this.m_services = services;
+            }
+
+            public override LicenseUsageMode UsageMode
+            {
+                get { return this.m_mode; }
+            }
+
+            public override object GetService(Type type)
+            {
+                return this.m_services == null ? null : this.m_services.GetService(type);
+            }
+
+            public override string GetSavedLicenseKey(Type type, Assembly resourceAssembly)
+            {
+                return (string)this.Keys[type];
+            }
+
+            public override void SetSavedLicenseKey(Type type, string key)
+            {
+                this.Keys[type] = key;
+            }
+        }
 
         protected LicenceEntryTest()
         {
@@ -137,6 +176,14 @@ namespace BrariRen.Tests
             this.Call("WriteRegistry", new object[] { details });
         }
 
+        // Moves the entry's trial start back, changing nothing else
+        protected void BackdateEntry(int days)
+        {
+            string[] entry = this.ReadEntry();
+            entry[2] = DateTime.Now.AddDays(-days).ToShortDateString();
+            this.WriteEntry(entry);
+        }
+
         protected void RemoveEntry()
         {
             Registry.LocalMachine.DeleteSubKeyTree(this.Path, false);
@@ -144,6 +191,7 @@ namespace BrariRen.Tests
 
         public void Dispose()
         {
+            LicenseManager.CurrentContext = this.m_savedContext;
             this.RemoveEntry();
             if (this.m_saved != null)
                 Registry.LocalMachine.CreateSubKey(this.Path).SetValue(null, this.m_saved);
