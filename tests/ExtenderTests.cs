@@ -58,6 +58,14 @@ namespace BrariRen.Tests
             Assert.Equal(1, Count(html, "<script language=\"javascript\">defaultStatus=\"StatusProvider Trial: Ready\"</script>"));
         }
 
+        private static readonly string[] ClickableIDs = { "btnSave", "lnkHelp", "imgSave", "lbtnDelete" };
+
+        // The four kinds of control that alerts and confirms extend
+        private static Control[] AddClickables(JoinedPage page)
+        {
+            return new Control[] { page.Add(new Button(), ClickableIDs[0]), page.Add(new HyperLink(), ClickableIDs[1]), page.Add(new ImageButton(), ClickableIDs[2]), page.Add(new LinkButton(), ClickableIDs[3]) };
+        }
+
         [Fact]
         public void AlertProviderWritesOnClickAlertsAndThePagesAlert()
         {
@@ -65,13 +73,11 @@ namespace BrariRen.Tests
             {
                 AlertProvider alert = new AlertProvider();
                 alert.TemplateControl = page;
-                alert.SetAlertText(page.Add(new Button(), "btnSave"), "Saved");
-                alert.SetAlertText(page.Add(new HyperLink(), "lnkHelp"), "Saved");
-                alert.SetAlertText(page.Add(new ImageButton(), "imgSave"), "Saved");
-                alert.SetAlertText(page.Add(new LinkButton(), "lbtnSave"), "Saved");
+                foreach (Control control in AddClickables(page))
+                    alert.SetAlertText(control, "Saved");
                 alert.SetAlertText(page, "Welcome");
             }, PageRenderer.IE);
-            foreach (string id in new string[] { "btnSave", "lnkHelp", "imgSave", "lbtnSave" })
+            foreach (string id in ClickableIDs)
                 Assert.Contains("onclick=\"alert(&quot;AlertProvider Trial: Saved&quot;);\"", Tag(html, id));
             Assert.Contains("<script language=\"javascript\">alert(\"AlertProvider Trial: Welcome\");</script>", html);
         }
@@ -83,12 +89,10 @@ namespace BrariRen.Tests
             {
                 ConfirmProvider confirm = new ConfirmProvider();
                 confirm.TemplateControl = page;
-                confirm.SetConfirmText(page.Add(new Button(), "btnDelete"), "Sure?");
-                confirm.SetConfirmText(page.Add(new HyperLink(), "lnkDelete"), "Sure?");
-                confirm.SetConfirmText(page.Add(new ImageButton(), "imgDelete"), "Sure?");
-                confirm.SetConfirmText(page.Add(new LinkButton(), "lbtnDelete"), "Sure?");
+                foreach (Control control in AddClickables(page))
+                    confirm.SetConfirmText(control, "Sure?");
             }, PageRenderer.IE);
-            foreach (string id in new string[] { "btnDelete", "lnkDelete", "imgDelete", "lbtnDelete" })
+            foreach (string id in ClickableIDs)
                 Assert.Contains("onclick=\"return confirm(&quot;ConfirmProvider Trial: Sure?&quot;);\"", Tag(html, id));
         }
 
