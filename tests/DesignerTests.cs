@@ -78,9 +78,9 @@ namespace BrariRen.Tests
             this.m_mask.SetMaskExpression(this.m_phone, "[0-9]");
             this.m_mask.SetMaskExpression(this.m_code, "[A-Z]");
 
-            // the rename is raised before the designer gives the control its new ID
-            this.m_changes.Raise("ComponentRename", this.m_changes, new ComponentRenameEventArgs(this.m_code, "txtCode", "txtKey"));
+            // the designer gives the control its new ID before it raises the rename
             this.m_code.ID = "txtKey";
+            this.m_changes.Raise("ComponentRename", this.m_changes, new ComponentRenameEventArgs(this.m_code, "txtCode", "txtKey"));
             Assert.Equal("[A-Z]", this.m_mask.ExtenderDataTable["txtKey"]);
             Assert.False(this.m_mask.ExtenderDataTable.Contains("txtCode"));
 
@@ -135,14 +135,25 @@ namespace BrariRen.Tests
             }
         }
 
-        private static IDesignerSerializationManager SerializationManager()
+        private static Fake<IDesignerSerializationManager> SerializationManager()
         {
             Fake<IDesignerSerializationManager> manager = new Fake<IDesignerSerializationManager>();
             manager.Answer("GetSerializer", args => new ComponentSerializer());
             manager.Answer("GetName", args => "maskProvider1");
             ContextStack context = new ContextStack();
             manager.Answer("get_Context", args => context);
-            return manager.Object;
+            return manager;
+        }
+
+        /// <summary>
+        /// The C# lines that ExtenderCodeDomSerializer writes for a provider.
+        /// </summary>
+        private static string[] SerializedLines(WebExtender extender)
+        {
+            StringWriter code = new StringWriter();
+            foreach (CodeStatement statement in (CodeStatementCollection)new ExtenderCodeDomSerializer().Serialize(SerializationManager().Object, extender))
+                new CSharpCodeProvider().GenerateCodeFromStatement(statement, code, new CodeGeneratorOptions());
+            return code.ToString().Trim().Split('\n');
         }
 
         [Fact]
@@ -150,24 +161,28 @@ namespace BrariRen.Tests
         {
             this.m_mask.SetMaskExpression(this.m_phone, "[0-9]");
             this.m_mask.SetMaskExpression(this.m_code, "[A-Z]");
-            CodeStatementCollection statements = (CodeStatementCollection)new ExtenderCodeDomSerializer().Serialize(SerializationManager(), this.m_mask);
-
-            StringWriter code = new StringWriter();
-            foreach (CodeStatement statement in statements)
-                new CSharpCodeProvider().GenerateCodeFromStatement(statement, code, new CodeGeneratorOptions());
-            string[] lines = code.ToString().Trim().Split('\n');
+            string[] lines = SerializedLines(this.m_mask);
             Assert.Equal(3, lines.Length);
             Assert.Equal("// component maskProvider1", lines[0].Trim());
             Assert.Contains("this.maskProvider1.SetMaskExpression(this.txtPhone, \"[0-9]\");", lines);
             Assert.Contains("this.maskProvider1.SetTemplateData(\"txtCode\", \"[A-Z]\");", lines);
+
+            // text set on the page being designed is written with the page itself as the control
+            AlertProvider alert = new AlertProvider();
+            alert.Site = this.m_mask.Site;
+            alert.TemplateControl = this.m_page;
+            alert.SetAlertText(this.m_page, "Welcome.");
+            Assert.Contains("this.maskProvider1.SetAlertText(this, \"Welcome.\");", SerializedLines(alert)[1]);
         }
 
         [Fact]
         public void DeserializeHandsOnToTheComponentSerializer()
         {
             CodeStatementCollection statements = new CodeStatementCollection();
-            Assert.Same(statements, new ExtenderCodeDomSerializer().Deserialize(SerializationManager(), statements));
-            Assert.Null(new ExtenderCodeDomSerializer().Deserialize(SerializationManager(), null));
+            Assert.Same(statements, new ExtenderCodeDomSerializer().Deserialize(SerializationManager().Object, statements));
+            Fake<IDesignerSerializationManager> manager = SerializationManager();
+            Assert.Null(new ExtenderCodeDomSerializer().Deserialize(manager.Object, null));
+            Assert.Contains("ReportError", manager.Calls);
         }
     }
 }

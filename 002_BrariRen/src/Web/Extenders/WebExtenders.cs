@@ -316,7 +316,7 @@ namespace BrariRen.Web.Extenders
                         // new name. Outside a template the control object key needs no change.
                         if (this.m_extenderData.Contains(e.OldName))
                         {
-                            this.AddItem(e.NewName, GetExtenderData(control));
+                            this.AddItem(e.NewName, this.m_extenderData[e.OldName]);
                             this.RemoveItem(e.OldName);
                         }
                     }
@@ -656,7 +656,7 @@ namespace BrariRen.Web.Extenders.Design
             {
                 retVal = baseClassSerializer.Deserialize(manager, codeObject);
             }
-            catch(Exception){}
+            catch(Exception ex){manager.ReportError(ex);}
             return retVal;
         }
                 
@@ -706,14 +706,14 @@ namespace BrariRen.Web.Extenders.Design
                             {
                                 // Controls outside templates become a call such as
                                 // Set<Property>(this.<ID>, value), which goes back through the
-                                // typed setter and its CanExtend check. Template controls are
-                                // skipped because only their string-keyed entries can be written
-                                // out.
-                                if (componentKey is Control && (!(componentKey is TemplateControl)))
+                                // typed setter and its CanExtend check. The page being designed
+                                // becomes Set<Property>(this, value); other template controls are
+                                // skipped.
+                                if (componentKey is Control && (!(componentKey is TemplateControl) || componentKey == extender.TemplateControl))
                                 {   
                                     // This refers to the designer field named after the control
                                     // ID. The control must therefore have a non-null ID.
-                                    CodeFieldReferenceExpression key = new CodeFieldReferenceExpression(thisExpressionVal, ((Control)componentKey).ID);
+                                    CodeExpression key = (componentKey == extender.TemplateControl) ? (CodeExpression)thisExpressionVal : new CodeFieldReferenceExpression(thisExpressionVal, ((Control)componentKey).ID);
                                     CodePrimitiveExpression extenderValue = new CodePrimitiveExpression(extender.ExtenderDataTable[componentKey]);
                                     
                                     CodeMethodInvokeExpression serializeMethodInvoke =
@@ -791,6 +791,20 @@ namespace BrariRen.Web.Extenders.Design
                 cs.ComponentRename += new ComponentRenameEventHandler(webExtender.OnComponentRenamed);
                 webExtender.componentChangeService = cs;
             }
+        }
+
+        protected override void Dispose(bool disposing)
+        {
+            // The change service outlives this designer, so its handlers are detached here.
+            IComponentChangeService cs = (IComponentChangeService)GetService(typeof(IComponentChangeService));
+            WebExtender webExtender = this.Component as WebExtender;
+            if (disposing && cs != null && webExtender != null)
+            {
+                cs.ComponentChanged -= new ComponentChangedEventHandler(webExtender.OnComponentChanged);
+                cs.ComponentRemoved -= new ComponentEventHandler(webExtender.OnComponentRemoved);
+                cs.ComponentRename -= new ComponentRenameEventHandler(webExtender.OnComponentRenamed);
+            }
+            base.Dispose(disposing);
         }
     }
 }
