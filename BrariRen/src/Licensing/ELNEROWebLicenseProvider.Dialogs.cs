@@ -130,7 +130,7 @@ namespace BrariRen.Licensing
             private IProductInfo m_ownerComponent = null;
             private System.ComponentModel.Container components = null;
 
-            public MailListDialog(IProductInfo ownerComponent, string p)
+            public MailListDialog(IProductInfo ownerComponent, string productName)
             {
                 InitializeComponent();
                 this.m_ownerComponent = ownerComponent;
@@ -141,9 +141,9 @@ namespace BrariRen.Licensing
                     this.BackColor = m_ownerComponent.GetDlgBackCol();
                     this.Icon = m_ownerComponent.GetIcon();
                     EmailTextBox.BackColor = m_ownerComponent.GetDlgBackCol();
-                    rtxtMessage.Text = rtxtMessage.Text.Replace("product", p);
+                    rtxtMessage.Text = rtxtMessage.Text.Replace("product", productName);
                     rtxtMessage.Text = rtxtMessage.Text.Replace("http://", m_ownerComponent.GetProductUri().AbsoluteUri);
-                    this.Text = this.Text.Replace("Product", p);
+                    this.Text = this.Text.Replace("Product", productName);
                 }
             }
 

@@ -825,13 +825,13 @@ namespace BrariRen.Licensing
         }
 
         // Function to post a form to the product web site and read the response
-        HttpWebResponse HttpPost(string url, string postfield, ref string referer, bool bforbidredirect, bool bkeepalive, ref CookieContainer cookies, ref string resstring)
+        HttpWebResponse HttpPost(string url, string postfield, ref string referer, bool ballowredirect, bool bkeepalive, ref CookieContainer cookies, ref string resstring)
         {
             HttpWebResponse res = null;
             try
             {
                 HttpWebRequest http = (HttpWebRequest)HttpWebRequest.Create(url);
-                HttpProps(ref http, bforbidredirect, bkeepalive, ref cookies);
+                HttpProps(ref http, ballowredirect, bkeepalive, ref cookies);
                 http.Referer = referer;
 
                 http.Method = "POST";
@@ -889,9 +889,9 @@ namespace BrariRen.Licensing
             return res;
         }
 
-        void HttpProps(ref HttpWebRequest httpReq, bool blProp, bool bkeepalive, ref CookieContainer cookContain)
+        void HttpProps(ref HttpWebRequest httpReq, bool ballowredirect, bool bkeepalive, ref CookieContainer cookContain)
         {
-            httpReq.AllowAutoRedirect = blProp;
+            httpReq.AllowAutoRedirect = ballowredirect;
             httpReq.Accept = "image/gif, image/x-xbitmap, image/jpeg, image/pjpeg, application/vnd.ms-powerpoint, application/vnd.ms-excel, application/msword, */*";
             httpReq.Headers.Add("Accept-Language: en-gb");
             httpReq.UserAgent = "Mozilla/4.0 (compatible; MSIE 6.0; " + HostIt() + GetNamespaceVersion() + ")";

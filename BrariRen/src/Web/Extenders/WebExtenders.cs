@@ -147,7 +147,7 @@ namespace BrariRen.Web.Extenders
             {
                 if (base.DesignMode)
                 {
-                    Object controlID = control;
+                    Object controlKey = control;
                     if (!(control is TemplateControl))
                     {
                         ITemplateEditingService editService = (ITemplateEditingService)base.GetService(typeof(ITemplateEditingService));
@@ -157,21 +157,21 @@ namespace BrariRen.Web.Extenders
                             // Inside a template the designer may give a new control object for the
                             // same markup, so the entry is keyed by the ID string. Outside a
                             // template the control object itself is the key.
-                            if (strTemplateName != null && strTemplateName != string.Empty){controlID = control.ID;}
+                            if (strTemplateName != null && strTemplateName != string.Empty){controlKey = control.ID;}
                         }
                     }
-                    if (this.m_extenderData.Contains(controlID))
+                    if (this.m_extenderData.Contains(controlKey))
                     {
                         // Null and an empty string both count as "no value", so the entry is
                         // removed rather than stored. The table therefore never holds an empty
                         // string.
                         if (extenderData != null && extenderData as string != string.Empty)
                         {
-                            this.SetItem(controlID, extenderData);
+                            this.SetItem(controlKey, extenderData);
                         }
                         else
                         {
-                            this.RemoveItem(controlID);
+                            this.RemoveItem(controlKey);
                         }
                         return;
                     }
@@ -179,7 +179,7 @@ namespace BrariRen.Web.Extenders
                     {
                         if (extenderData != null && extenderData as string != string.Empty)
                         {
-                            this.AddItem(controlID, extenderData);
+                            this.AddItem(controlKey, extenderData);
                         }
                     }
                 }
@@ -769,14 +769,13 @@ namespace BrariRen.Web.Extenders.Design
                 // and then cleared, so the component is serialized again.
                 host.LoadComplete += new EventHandler((sender, e) =>
                 {
-                    WebExtender yeah = (WebExtender)this.Component;
-                    if (yeah != null && yeah.refreshPending)
+                    WebExtender extender = (WebExtender)this.Component;
+                    if (extender != null && extender.refreshPending)
                     {
-                    base.RaiseComponentChanging(null);   
-                    base.RaiseComponentChanged(null, null, null);
-                    yeah.refreshPending = false;
+                        base.RaiseComponentChanging(null);
+                        base.RaiseComponentChanged(null, null, null);
+                        extender.refreshPending = false;
                     }
-                    return;
                 });
             }
             
