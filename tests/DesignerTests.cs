@@ -17,7 +17,7 @@ using Xunit;
 namespace BrariRen.Tests
 {
     /// <summary>
-    /// Jobs 9-10: ExtenderDesigner and ExtenderCodeDomSerializer on a page being designed, through
+    /// ExtenderDesigner and ExtenderCodeDomSerializer on a page being designed, through
     /// fakes of the designer's services.
     /// </summary>
     public class DesignerTests : LicenceEntryTest

@@ -8,7 +8,7 @@ using Xunit;
 namespace BrariRen.Tests
 {
     /// <summary>
-    /// Jobs 5-8: the extenders on a page rendered by ASP.NET, and the rules they share.
+    /// The extenders on a page rendered by ASP.NET, and the rules they share.
     /// </summary>
     public class ExtenderTests
     {

@@ -7,7 +7,7 @@ using Xunit;
 namespace BrariRen.Tests
 {
     /// <summary>
-    /// Job 4: the components' licensing through LicenseManager, as a host sets its context.
+    /// The components' licensing through LicenseManager, as a host sets its context.
     /// </summary>
     public class LicensingTests : LicenceEntryTest
     {

@@ -5,7 +5,7 @@ using Xunit;
 namespace BrariRen.Tests
 {
     /// <summary>
-    /// Jobs 1-3: the Register program's own start, against the mailing-list stand-in.
+    /// The Register program's own start, against the mailing-list stand-in.
     /// </summary>
     public class RegisterTests : LicenceEntryTest
     {

@@ -11,7 +11,7 @@ namespace Register
         [STAThread]
         static void Main(string[] args)
         {
-            WebExtender newExtender = new WebExtender(true);
+            new WebExtender(true);
         }
 	}
 }

@@ -608,7 +608,6 @@ namespace BrariRen.Web.Extenders
         public void SetConfirmText(Control control, string confirmText)
         {       
             if (this.CanExtend(control))
-                                    
             {   
                 this.SetExtenderData(control, confirmText);
             }
